@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using BelneLia.Hydraulics.PropertyUtilities;
+using AspenTech.Hydraulics.PropertyUtilities;
 using AHResources;
 
 namespace TankModel

@@ -207,7 +207,7 @@ namespace TankModel
         
         public static double CalculateHVapWall(TankHoldup vessel, IFlowStream myStream)
         {
-            IPhase vap = myStream.GetPhaseByType(PhaseType.Vapor);
+            IPhase vap = myStream.GetPhaseByType(PhaseType.VapourPhase);
             double c = vessel.VapourWallC;
             double m = vessel.VapourWallm;
             bool AutoCM = vessel.AutoSelectCm;
@@ -268,7 +268,7 @@ namespace TankModel
         
         public static double CalculateHLiqWall(TankHoldup vessel, IFlowStream myStream)
         {
-            IPhase Liq = myStream.GetPhaseByType(PhaseType.Liquid);
+            IPhase Liq = myStream.GetPhaseByType(PhaseType.LiquidPhase);
             double c = vessel.LiquidWallC;
             double m = vessel.LiquidWallm;
             bool AutoCM = vessel.AutoSelectCm;
@@ -343,7 +343,7 @@ namespace TankModel
             }
             else if(NP == 1)
             {
-                if(myStream.GetPhaseByID(1).PhaseType == PhaseType.Vapor)
+                if(myStream.GetPhaseByID(1).PhaseType == PhaseType.VapourPhase)
                 {
                     HwVap = CalculateHVapWall(vessel, myStream);
                     Hw = HwVap;

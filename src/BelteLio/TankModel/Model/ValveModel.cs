@@ -126,7 +126,7 @@ namespace TankModel
 
             IFlowStream streamCopy = (IFlowStream)((ICloneable)myStream).Clone();
             IPhase vPhase = streamCopy.GetPhaseByID(0);
-            myPPP.FlashStream(streamCopy, FlashType.PT, inletP, temp);
+            myPPP.FlashStream(streamCopy, FlashType.TemperaturePressure, inletP, temp);
             simpleFlow = SimpleFlow(streamCopy, inletP, outletP);
 
 
