@@ -679,6 +679,7 @@ namespace TankModel
             middleArea = Math.PI * (vesselDiameter + 2 * (metalThk)) * vesselHeight;
             deltaVapMoles = 0;
             deltaLiqMoles = 0;
+            deltaVapLiq = 0;
             inputVapRho = 0.0;
             inputLiqRho = 0.0;
             deltaP = 0;
