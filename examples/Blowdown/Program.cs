@@ -81,6 +81,15 @@ namespace Blowdown
             return feed;
         }
 
+        /// <summary>A vessel of the default geometry at the feed's pressure and temperature, which it does not copy itself</summary>
+        public static TankHoldup Vessel(IFlowStream feed)
+        {
+            TankHoldup vessel = new TankHoldup();
+            vessel.VesselPressure = feed.GetPhaseByID(0).Pressure.Value;
+            vessel.VesselTemperature = feed.GetPhaseByID(0).Temperature.Value;
+            return vessel;
+        }
+
         /// <summary>Sets up the vessel, feed and valve that the arguments name and runs the blowdown step by step</summary>
         public static IEnumerable<Step> Run(string[] args)
         {
@@ -98,9 +107,7 @@ namespace Blowdown
                 _ => throw new ArgumentException("unknown valve " + valveName)
             };
 
-            TankHoldup vessel = new TankHoldup();
-            vessel.VesselPressure = feed.GetPhaseByID(0).Pressure.Value;
-            vessel.VesselTemperature = feed.GetPhaseByID(0).Temperature.Value;
+            TankHoldup vessel = Vessel(feed);
             if (args.Length > 5)
             {
                 vessel.IsInitLiqHeightSpecified = true;

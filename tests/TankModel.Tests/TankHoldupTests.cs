@@ -42,7 +42,7 @@ namespace TankModel.Tests
         public void TwoPhaseFeedWithAGivenLevelSplitsTheVolumeAtThatLevel()
         {
             FlowStream feed = Program.Feed("twophase");
-            TankHoldup vessel = Vessels.New(feed);
+            TankHoldup vessel = Program.Vessel(feed);
             vessel.IsInitLiqHeightSpecified = true;
             vessel.InitLiqHeight = 0.5;
             vessel.ConfigureVessel(feed, Program.Package);
@@ -73,7 +73,7 @@ namespace TankModel.Tests
         public void ValveTakesVapourWhileTheLevelIsUnderIt()
         {
             FlowStream feed = Program.Feed("twophase");
-            TankHoldup vessel = Vessels.New(feed);
+            TankHoldup vessel = Program.Vessel(feed);
             IFlowStream outStream = vessel.SetValveInput(feed, Program.Package);
 
             Assert.True(vessel.LiqHeight < vessel.PosValve);
@@ -87,7 +87,7 @@ namespace TankModel.Tests
         public void ValveTakesLiquidFromALiquidFullVessel()
         {
             FlowStream feed = Vessels.Liquid();
-            IFlowStream outStream = Vessels.New(feed).SetValveInput(feed, Vessels.LiquidPackage);
+            IFlowStream outStream = Program.Vessel(feed).SetValveInput(feed, Vessels.LiquidPackage);
 
             Assert.Equal(PhaseType.LiquidPhase, outStream.GetPhaseByID(1).PhaseType);
             Assert.Equal(0.0, outStream.GetPhaseByID(0).MolarVapourFraction.Value);
@@ -130,7 +130,7 @@ namespace TankModel.Tests
         public void LiquidOutflowLowersTheLevelByTheVolumeDrawn()
         {
             FlowStream feed = Vessels.Liquid();
-            TankHoldup vessel = Vessels.New(feed);
+            TankHoldup vessel = Program.Vessel(feed);
             IFlowStream outStream = vessel.SetValveInput(feed, Vessels.LiquidPackage);
             double mass = vessel.VesselLiqMass;
             double density = feed.GetPhaseByType(PhaseType.LiquidPhase).Density.Value;
@@ -147,7 +147,7 @@ namespace TankModel.Tests
         private static double Heating(FlowStream feed, OperatingMode mode, HLCalcuationType heatLoss = HLCalcuationType.None,
             Action<TankHoldup> setUp = null)
         {
-            TankHoldup vessel = Vessels.New(feed);
+            TankHoldup vessel = Program.Vessel(feed);
             setUp?.Invoke(vessel);
             IFlowStream outStream = vessel.SetValveInput(feed, Program.Package);
             double temperature = vessel.VesselTemperature;

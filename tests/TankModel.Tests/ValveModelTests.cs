@@ -15,7 +15,7 @@ namespace TankModel.Tests
         public ValveModelTests()
         {
             FlowStream feed = Program.Feed("gas");
-            vessel = Vessels.New(feed);
+            vessel = Program.Vessel(feed);
             outStream = vessel.SetValveInput(feed, Program.Package);
             density = outStream.GetPhaseByID(0).Density.Value;
         }

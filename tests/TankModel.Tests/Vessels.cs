@@ -13,17 +13,9 @@ namespace TankModel.Tests
 
         public static FlowStream Liquid() => Program.Feed(20e5, 300, 0.5, 0.5);
 
-        public static TankHoldup New(IFlowStream feed)
-        {
-            TankHoldup vessel = new TankHoldup();
-            vessel.VesselPressure = feed.GetPhaseByID(0).Pressure.Value;
-            vessel.VesselTemperature = feed.GetPhaseByID(0).Temperature.Value;
-            return vessel;
-        }
-
         public static TankHoldup Configured(IFlowStream feed, IPhysicalPropertyPackage package)
         {
-            TankHoldup vessel = New(feed);
+            TankHoldup vessel = Program.Vessel(feed);
             vessel.ConfigureVessel(feed, package);
             return vessel;
         }
