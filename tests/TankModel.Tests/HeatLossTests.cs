@@ -46,6 +46,20 @@ namespace TankModel.Tests
         }
 
         [Fact]
+        public void LiquidWallGrashofNumberTakesOneOverTheTemperatureAsTheExpansionCoefficient()
+        {
+            FlowStream feed = Program.Feed("twophase");
+            TankHoldup vessel = Vessels.Configured(feed, Program.Package);
+            vessel.InnerTemperature = vessel.VesselTemperature + 20;
+            IPhase liq = feed.GetPhaseByType(PhaseType.LiquidPhase);
+            double k = liq.Conductivity.Value, mu = liq.Viscosity.Value;
+            double gr = 9.80665 / vessel.VesselTemperature * 20 * Math.Pow(vessel.VesselDiameter, 3) * Math.Pow(liq.Density.Value / mu, 2);
+            double pr = liq.Cp.Value * mu / k;
+
+            Assert.Equal(0.775 * Math.Pow(gr * pr, 0.21) * k / vessel.VesselHeight, HeatLoss.CalculateHLiqWall(vessel, feed), 6);
+        }
+
+        [Fact]
         public void DetailedLossAtAmbientTemperatureIsNone()
         {
             FlowStream feed = Program.Feed("gas");

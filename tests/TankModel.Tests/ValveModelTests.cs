@@ -37,6 +37,9 @@ namespace TankModel.Tests
             double flow = Flow(valve, Program.BackPressure, true, out bool isChoked);
             Assert.True(isChoked);
             Assert.InRange(flow, 0.1 * simple, 0.99 * simple);
+
+            valve.ValveOpenPercent = 50;
+            Assert.Equal(simple / 4, Flow(valve, Program.BackPressure, false, out notChecked), 9);
         }
 
         [Fact]
@@ -58,6 +61,9 @@ namespace TankModel.Tests
 
             Assert.False(isChoked);
             Assert.Equal(valve.flowArea(valve.ThroatDiameter) * Math.Sqrt((inletP + outletP) * (inletP - outletP) * density / inletP), flow, 12);
+
+            valve.ValveOpenPercent = 50;
+            Assert.Equal(flow / 4, Flow(valve, outletP, true, out isChoked), 12);
         }
     }
 }

@@ -283,7 +283,7 @@ namespace TankModel
             double Tw = vessel.VesselTemperature;
             double dia = vessel.VesselDiameter;
             double rhow = Liq.Density.Value;
-            double Grw = DimensionlessNumbers.GrashofNumber(kw, Tf, Tw, dia, muw, rhow);
+            double Grw = DimensionlessNumbers.GrashofNumber(1 / Tw, Tf, Tw, dia, muw, rhow);
             double CrtGm = Grw * Prw;
             double logGm = Math.Log10(CrtGm);
             if (logGm < -1.0)

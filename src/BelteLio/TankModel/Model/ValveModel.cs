@@ -186,7 +186,7 @@ namespace TankModel
         public override double SimpleFlow(IFlowStream myStream, double inletP, double outletP)
         {
             double Cd = this.dischargeCoeff;
-            double area = this.flowArea(this.throatDiameter);
+            double area = this.throatArea();
             IPhase vPhase = myStream.GetPhaseByID(0);
             double den = vPhase.Density.Value;
 
@@ -209,7 +209,7 @@ namespace TankModel
         public override double SimpleFlow(IFlowStream myStream, double inletP, double outletP)
         {
             double Cd = this.dischargeCoeff;
-            double area = this.flowArea(this.throatDiameter);
+            double area = this.throatArea();
             IPhase vPhase = myStream.GetPhaseByID(0);
             double den = vPhase.Density.Value;
 
