@@ -750,7 +750,6 @@ namespace TankModel
              case (2):
                 {
                     //Inlet stream is two phase mixture
-                    double molarVapFrac = myStream.GetPhaseByID(0).MolarVapourFraction.Value;
 
                     //calculate the phase volumes from the inlet
                     inputVapRho = myStream.GetPhaseByType(PhaseType.VapourPhase).Density.Value;
@@ -865,8 +864,7 @@ namespace TankModel
             // work out the size of the tank, liquid volume etc
             ConfigureVessel(myStream, myPPP);
 
-            IFlowStream tempStream = (IFlowStream)myStream;
-            tempStream = (IFlowStream)((ICloneable)tempStream).Clone();
+            IFlowStream tempStream = (IFlowStream)((ICloneable)myStream).Clone();
 
             double vesselPressure = tempStream.GetPhaseByID(0).Pressure.Value;
             double vesselTemperature = tempStream.GetPhaseByID(0).Temperature.Value;
@@ -876,8 +874,6 @@ namespace TankModel
                                 FlashType.TemperaturePressure,
                                 vesselPressure,
                                 vesselTemperature);
-
-            double vesselLiqRho = tempStream.GetPhaseByID(0).Density.Value;
 
             posValve = vesselHeight;
 
@@ -953,8 +949,7 @@ namespace TankModel
                                             IFlowStream outStream, double tstep, double massFlow)
         {
             // create a clone of myStream and take the vessel temperature and pressure from it
-            IFlowStream tempStream = (IFlowStream)myStream;
-            tempStream = (IFlowStream)((ICloneable)tempStream).Clone();
+            IFlowStream tempStream = (IFlowStream)((ICloneable)myStream).Clone();
             
             double deltaMass = tstep * massFlow;
 
@@ -1021,8 +1016,7 @@ namespace TankModel
             double upstreamTemperature = vesselTemperature;
 
             // we need to flash the stream to the upstream conditions 
-            IFlowStream upStreamStream = (IFlowStream)myStream;
-            upStreamStream = (IFlowStream)((ICloneable)upStreamStream).Clone();
+            IFlowStream upStreamStream = (IFlowStream)((ICloneable)myStream).Clone();
             upStreamStream.GetPhaseByID(0).Pressure.Value = upstreamPressure - deltaP;
             upStreamStream.GetPhaseByID(0).Temperature.Value = upstreamTemperature - deltaT;
             myPPP.FlashStream(upStreamStream, FlashType.TemperaturePressure, upstreamPressure - deltaP, upstreamTemperature - deltaT);
@@ -1077,10 +1071,7 @@ namespace TankModel
             double upstreamTemperature = vesselTemperature;
 
             // calculate DeltaT And DeltaP
-            double outputCv = myStream.GetPhaseByID(0).Cp.Value; // ideal gas property.
-
-            IFlowStream upStreamStream = (IFlowStream)myStream;
-            upStreamStream = (IFlowStream)((ICloneable)upStreamStream).Clone();
+            IFlowStream upStreamStream = (IFlowStream)((ICloneable)myStream).Clone();
 
             // flash the stream to the upstream conditions
             upstreamPressure = vesselPressure;
@@ -1197,14 +1188,13 @@ namespace TankModel
             int nPhases = myStream.NumberOfPhases;
 
             // calculate DeltaT And DeltaP
-            double outputCv = outStream.GetPhaseByID(0).Cp.Value;
+            double outputCp = outStream.GetPhaseByID(0).Cp.Value;
             double deltaMass = tstep * massFlow; // delta mass in kg
-            double vesselCH = myStream.GetPhaseByID(0).Enthalpy.Value;
 
             double vesselTemperature = this.vesselTemperature;
-            double vesselDensity = vesselVolume * myStream.GetPhaseByID(0).Density.Value;
-            double remainingMass = vesselDensity - deltaMass;
-            double U = 0;
+            double vesselMass = vesselVolume * myStream.GetPhaseByID(0).Density.Value;
+            double remainingMass = vesselMass - deltaMass;
+            double cv = 0;
             double V = 0;
             double extraDuty = 0;
 
@@ -1254,13 +1244,12 @@ namespace TankModel
                 tempPhase.PhaseType = PhaseType.OverallPhase;
                 
                 // find the heat capacity ON A MASS BASIS of the test stream  
-                U = myPPP.CalculateCv(tempStream, phaseType);
-                double inlineCV = myStream.GetPhaseByID(1).InternalEnergy.Value;
+                cv = myPPP.CalculateCv(tempStream, phaseType);
 
                 // work out the final temperature of the tank
 
-                double top = (vesselDensity * U * vesselTemperature) - (deltaMass * (outputCv * vesselTemperature)) - 0.5 * deltaMass * Math.Pow(V, 2) - heatLoss;
-                double bottom = (remainingMass * U);
+                double top = (vesselMass * cv * vesselTemperature) - (deltaMass * (outputCp * vesselTemperature)) - 0.5 * deltaMass * Math.Pow(V, 2) - heatLoss;
+                double bottom = (remainingMass * cv);
                 double temp = top / bottom;
 
                 temperature = temp - vesselTemperature;
@@ -1293,19 +1282,15 @@ namespace TankModel
                 double cvVap = myPPP.CalculateCv(tempVapourStream, PhaseType.VapourPhase);
                 double cvLiq = myPPP.CalculateCv(tempLiquidStream, PhaseType.LiquidPhase);
 
-                double moleLiq = vesselLiqMass;
-                double moleVap = vesselVapMass + deltaMass;
-
-                U = cvVap;
-
-                double inlineCV = myStream.GetPhaseByID(1).InternalEnergy.Value;
+                double massLiq = vesselLiqMass;
+                double massVap = vesselVapMass + deltaMass;
 
                 // work out the final temperature of the tank
-                double top = ((moleVap * cvVap) + (moleLiq * cvLiq)) * (vesselTemperature) -
-                                                deltaMass * (outputCv * vesselTemperature) -
+                double top = ((massVap * cvVap) + (massLiq * cvLiq)) * (vesselTemperature) -
+                                                deltaMass * (outputCp * vesselTemperature) -
                                                 0.5 * deltaMass * Math.Pow(V, 2) -
                                                  heatLoss;
-                double bottom = ((moleVap - deltaMass) * cvVap) + (moleLiq * cvLiq);
+                double bottom = ((massVap - deltaMass) * cvVap) + (massLiq * cvLiq);
                 double temp = top / bottom;
 
                 this.vesselTemperature = temp;
@@ -1372,13 +1357,8 @@ namespace TankModel
                     }
                 case OperatingMode.FireStephanBoltzmann:
                     {
-                        double flameEmiss = this.flameEmissivity;
-                        double vesselEmiss = this.vesselEmissivity;
-                        double flameTemp = this.flameTemperature;
-                        double vesselTemp = this.vesselTemperature;
-                        double vesselArea = this.vesselTotalArea;
                         double sigma = 0.0000000567;
-                        extraDuty = vesselArea * sigma * ((flameEmiss * Math.Pow(flameTemp, 4)) - (vesselEmiss * Math.Pow(vesselTemp, 4)));
+                        extraDuty = vesselTotalArea * sigma * ((flameEmissivity * Math.Pow(flameTemperature, 4)) - (vesselEmissivity * Math.Pow(vesselTemperature, 4)));
                         break;
                     }
             }
@@ -1404,8 +1384,6 @@ namespace TankModel
                                 FlashType.TemperaturePressure,
                                 pressure,
                                 temperature);
-
-            double nPhases = myStream.NumberOfPhases;
 
             vapourDensity = myStream.GetPhaseByType(PhaseType.VapourPhase).Density.Value;
             vapourMW = myStream.GetPhaseByType(PhaseType.VapourPhase).MolecularWeight.Value;

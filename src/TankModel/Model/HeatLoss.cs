@@ -38,7 +38,7 @@ namespace TankModel
                     Ri = dLi / (dKi * dArea);
                     RU = Ri + Rp;
 
-                    if ((int)Uoption == (int)DetailedUType.FixedU)
+                    if (Uoption == DetailedUType.FixedU)
                     {
                         // use fixed vessel.OutsideU for ha, fixed inside liquid/vapour U for hw
                         ha = vessel.OutsideU;
@@ -90,12 +90,12 @@ namespace TankModel
 
                 double netQ = (powerLi- dQ);
 
-                double M = vessel.InsulationDensity;
+                double Mi = vessel.InsulationDensity;
                 double Ci = vessel.InsulationCp;
 
                 double dt = 0;
                 if (dLi != 0)
-                    dt = netQ * tstep / (dLi * dArea * M * Ci);
+                    dt = netQ * tstep / (dLi * dArea * Mi * Ci);
                 else
                 {
                     dt = 0;
@@ -106,15 +106,13 @@ namespace TankModel
                 T3 =  T3 + dt;
                     vessel.OuterTemperature = T3;
 
-                double powerRu = (T1 - T3) / (RU);
-
 
                     powerKi = ((T1 - T2) / Rp) - powerLi;
 
-                    double Mi = vessel.MetalDensity;
-                    double Ki = vessel.MetalCp;
+                    double Mp = vessel.MetalDensity;
+                    double Cp = vessel.MetalCp;
 
-                    T1 = T1 + powerKi * tstep / (dArea * dL * Mi * Ki);
+                    T1 = T1 + powerKi * tstep / (dArea * dL * Mp * Cp);
                 vessel.InnerTemperature = T1;
 
                 return Qi;
@@ -143,13 +141,13 @@ namespace TankModel
             for (int i = 0; (dcrit > dtol && i < n); i++)
             {
 
-                double ho_o = vessel.InsideU;
-                double hi_o = vessel.OutsideU;
-                RU = 1 / ho_o + 1 / hi_o + dL / dKp + dLi / dKi;
+                double hi_o = vessel.InsideU;
+                double ho_o = vessel.OutsideU;
+                RU = 1 / hi_o + 1 / ho_o + dL / dKp + dLi / dKi;
               
                 Q = Tdiff * dArea / (RU);
-                double th1 = Tf - Q / (ho_o * dArea);
-                double ta2 = Ta + Q / (hi_o * dArea);
+                double th1 = Tf - Q / (hi_o * dArea);
+                double ta2 = Ta + Q / (ho_o * dArea);
                 
                 double tw1 = th1 - Q * dL / (dKp * dArea);
                 if (dLi == 0)
@@ -182,11 +180,11 @@ namespace TankModel
             double Cp = Math.Exp(4.485062E-07 * T2 + 4.145089E-05 * film_temp - 0.002527031) * 1000;
             double Kf = Math.Exp(-4.226676E-06 * T2 + 0.002876057 * film_temp - 3.726222);
             double mu = Math.Exp(-4.874027E-06 * T2 + 0.002795861 * film_temp - 10.94041);
-            double Beta = Math.Exp(4.969745E-06 * T2 - 0.003614763 * film_temp + 0.2624182);
-            double Tavg = 1 / (film_temp + 273.15);
+            double rho = Math.Exp(4.969745E-06 * T2 - 0.003614763 * film_temp + 0.2624182);
+            double Beta = 1 / (film_temp + 273.15);
             double Pr = DimensionlessNumbers.PrandtlNumber(Cp, mu, Kf);
-            double Gr = DimensionlessNumbers.GrashofNumber(Tavg, VesselWallTemperature, 
-                AmbientTemperature, h, mu, Beta);
+            double Gr = DimensionlessNumbers.GrashofNumber(Beta, VesselWallTemperature, 
+                AmbientTemperature, h, mu, rho);
             if ((Gr * Pr) < 1.0E9)
             {
                 if(AutoCam)
@@ -219,10 +217,10 @@ namespace TankModel
             double Cw = vap.Cp.Value;
             double muw = vap.Viscosity.Value;
             double Prw = DimensionlessNumbers.PrandtlNumber(Cw, muw, kw);
-            double Tf = vessel.InnerTemperature;
-            double Tw = vessel.VesselTemperature;
+            double Tw = vessel.InnerTemperature;
+            double Tf = vessel.VesselTemperature;
             double rhow = vap.Density.Value;
-            double Grw = DimensionlessNumbers.GrashofNumber(1 / Tw, Tf, Tw, d, muw, rhow);
+            double Grw = DimensionlessNumbers.GrashofNumber(1 / Tf, Tw, Tf, d, muw, rhow);
             double CrtGm = Grw * Prw;
             double logGm = Math.Log10(CrtGm);
             if (logGm < -1.0)
@@ -279,11 +277,11 @@ namespace TankModel
             double Cw = Liq.Cp.Value;
             double muw = Liq.Viscosity.Value;
             double Prw = DimensionlessNumbers.PrandtlNumber(Cw, muw, kw);
-            double Tf = vessel.InnerTemperature;
-            double Tw = vessel.VesselTemperature;
+            double Tw = vessel.InnerTemperature;
+            double Tf = vessel.VesselTemperature;
             double dia = vessel.VesselDiameter;
             double rhow = Liq.Density.Value;
-            double Grw = DimensionlessNumbers.GrashofNumber(1 / Tw, Tf, Tw, dia, muw, rhow);
+            double Grw = DimensionlessNumbers.GrashofNumber(1 / Tf, Tw, Tf, dia, muw, rhow);
             double CrtGm = Grw * Prw;
             double logGm = Math.Log10(CrtGm);
             if (logGm < -1.0)

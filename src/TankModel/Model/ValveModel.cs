@@ -75,7 +75,7 @@ namespace TankModel
         // This returns the flow area for a given diameter.
         public double flowArea(double dia)
         {
-            return 3.141592653589793 * dia * dia / 4.0;
+            return Math.PI * dia * dia / 4.0;
         }
 
         public double pipeArea()
@@ -125,7 +125,6 @@ namespace TankModel
             isChoked = false;
 
             IFlowStream streamCopy = (IFlowStream)((ICloneable)myStream).Clone();
-            IPhase vPhase = streamCopy.GetPhaseByID(0);
             myPPP.FlashStream(streamCopy, FlashType.TemperaturePressure, inletP, temp);
             simpleFlow = SimpleFlow(streamCopy, inletP, outletP);
 
