@@ -33,7 +33,6 @@ namespace PengRobinson
     public class PengRobinsonPackage : IPhysicalPropertyPackage
     {
         private const double R = 8314.462618;       // J/kmol/K
-        private const double ReferenceT = 298.15;   // K, where the ideal-gas enthalpy is zero
         private static readonly double Sqrt2 = Math.Sqrt(2.0);
         private readonly Compound[] compounds;
 
@@ -80,7 +79,7 @@ namespace PengRobinson
             overall.Density.Value = totalMass / totalVolume;
             overall.MolarVapourFraction.Value = beta;
             overall.MassFraction.Value = 1;
-            overall.Cp.Value = overall.Enthalpy.Value = overall.InternalEnergy.Value = 0;
+            overall.Cp.Value = 0;
             overall.Viscosity.Value = overall.Conductivity.Value = 0;
 
             myStream.NumberOfPhases = phases.Length;
@@ -89,8 +88,6 @@ namespace PengRobinson
                 double w = moles[i] * phases[i].MolecularWeight.Value / totalMass;
                 phases[i].MassFraction.Value = w;
                 overall.Cp.Value += w * phases[i].Cp.Value;
-                overall.Enthalpy.Value += w * phases[i].Enthalpy.Value;
-                overall.InternalEnergy.Value += w * phases[i].InternalEnergy.Value;
                 overall.Viscosity.Value += w * phases[i].Viscosity.Value;
                 overall.Conductivity.Value += w * phases[i].Conductivity.Value;
                 myStream.SetPhaseByID(i + 1, phases[i]);
@@ -143,12 +140,6 @@ namespace PengRobinson
         private double IdealCp(double[] x, double t)
         {
             return Sum(x, c => c.IdealGasCpCoefficients.Select((a, n) => a * Math.Pow(t, n)).Sum());
-        }
-
-        /// <summary>Ideal-gas enthalpy of the mixture relative to ReferenceT, J/kmol</summary>
-        private double IdealEnthalpy(double[] x, double t)
-        {
-            return Sum(x, c => c.IdealGasCpCoefficients.Select((a, n) => a * (Math.Pow(t, n + 1) - Math.Pow(ReferenceT, n + 1)) / (n + 1)).Sum());
         }
 
         /// <summary>
@@ -247,8 +238,6 @@ namespace PengRobinson
             phase.MolecularWeight.Value = mw;
             phase.Density.Value = mw / v;
             phase.Cp.Value = cp / mw;
-            phase.Enthalpy.Value = (IdealEnthalpy(x, t) + eos.EnthalpyDeparture(z)) / mw;
-            phase.InternalEnergy.Value = phase.Enthalpy.Value - p * v / mw;
             phase.MolarVapourFraction.Value = phaseType == PhaseType.VapourPhase ? 1 : 0;
 
             // corresponding states on Kay's pseudo-critical constants
@@ -340,12 +329,6 @@ namespace PengRobinson
             public double[] StableLnPhi()
             {
                 return LnPhi(StableRoot());
-            }
-
-            /// <summary>H - H(ideal gas), J/kmol</summary>
-            public double EnthalpyDeparture(double z)
-            {
-                return R * t * (z - 1) + (t * dadT - a) / (2 * Sqrt2 * b) * Math.Log((z + (1 + Sqrt2) * B) / (z + (1 - Sqrt2) * B));
             }
 
             public double DPDV(double v)

@@ -42,8 +42,6 @@ namespace AspenTech.Hydraulics.PropertyUtilities
         IRealValue Density { get; }             // kg/m3
         IRealValue MolecularWeight { get; }     // kg/kmol
         IRealValue Cp { get; }                  // J/kg/K
-        IRealValue Enthalpy { get; }            // J/kg
-        IRealValue InternalEnergy { get; }      // J/kg
         IRealValue MolarVapourFraction { get; }
         IRealValue MassFraction { get; }
         IRealValue Conductivity { get; }        // W/m/K
@@ -61,8 +59,6 @@ namespace AspenTech.Hydraulics.PropertyUtilities
         public IRealValue Density { get; } = new RealValue();
         public IRealValue MolecularWeight { get; } = new RealValue();
         public IRealValue Cp { get; } = new RealValue();
-        public IRealValue Enthalpy { get; } = new RealValue();
-        public IRealValue InternalEnergy { get; } = new RealValue();
         public IRealValue MolarVapourFraction { get; } = new RealValue();
         public IRealValue MassFraction { get; } = new RealValue();
         public IRealValue Conductivity { get; } = new RealValue();
@@ -79,8 +75,6 @@ namespace AspenTech.Hydraulics.PropertyUtilities
             Density.Value = phase.Density.Value;
             MolecularWeight.Value = phase.MolecularWeight.Value;
             Cp.Value = phase.Cp.Value;
-            Enthalpy.Value = phase.Enthalpy.Value;
-            InternalEnergy.Value = phase.InternalEnergy.Value;
             MolarVapourFraction.Value = phase.MolarVapourFraction.Value;
             MassFraction.Value = phase.MassFraction.Value;
             Conductivity.Value = phase.Conductivity.Value;
