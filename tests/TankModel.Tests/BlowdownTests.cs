@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TankModel.Tests
 {
-    // J8 a whole blowdown, run by the example program
+    // a whole blowdown, run by the example program
     public class BlowdownTests
     {
         [Theory]

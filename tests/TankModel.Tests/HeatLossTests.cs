@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TankModel.Tests
 {
-    // J5 heat loss
+    // heat loss
     public class HeatLossTests
     {
         [Fact]

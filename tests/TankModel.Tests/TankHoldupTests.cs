@@ -8,7 +8,7 @@ namespace TankModel.Tests
 {
     public class TankHoldupTests
     {
-        // J1 vessel set-up
+        // vessel set-up
 
         [Fact]
         public void VapourFeedFillsTheVesselWithVapour()
@@ -67,7 +67,7 @@ namespace TankModel.Tests
             Assert.Equal(vessel.VesselVolume, vessel.VapVol + vessel.LiqVol, 9);
         }
 
-        // J2 valve inlet
+        // valve inlet
 
         [Fact]
         public void ValveTakesVapourWhileTheLevelIsUnderIt()
@@ -93,7 +93,7 @@ namespace TankModel.Tests
             Assert.Equal(0.0, outStream.GetPhaseByID(0).MolarVapourFraction.Value);
         }
 
-        // J4 time step
+        // time step
 
         [Fact]
         public void GasStepRemovesFlowTimesStepAndLowersTemperatureAndPressure()
@@ -141,7 +141,7 @@ namespace TankModel.Tests
             Assert.Equal(vessel.VesselHeight - 2.0 / density / (Math.PI * 0.25), vessel.LiqHeight, 9);
         }
 
-        // J5 (through the energy balance) and J6 fire and extra duty: one step with no flow and no heat loss
+        // heat loss (through the energy balance), fire and extra duty: one step with no flow and no heat loss
         // changes the temperature by the extra duty alone
 
         private static double Heating(FlowStream feed, OperatingMode mode, HLCalcuationType heatLoss = HLCalcuationType.None,
@@ -189,7 +189,7 @@ namespace TankModel.Tests
             }), 9);
         }
 
-        // J7 wetted area
+        // wetted area
 
         [Fact]
         public void WettedAreaIsTheWallUnderTheInitialLevel()

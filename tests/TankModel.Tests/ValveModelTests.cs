@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TankModel.Tests
 {
-    // J3 valve flow
+    // valve flow
     public class ValveModelTests
     {
         private readonly TankHoldup vessel;
