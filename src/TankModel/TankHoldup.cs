@@ -1086,7 +1086,7 @@ namespace TankModel
 
             for (int j = 1; j < (nPhases + 1); j++)
             {
-                double gwr;
+                double deltaPhaseMoles;
 
                 IFlowStream tempPhaseStream = new FlowStream(1);
                 IPhase upstreamPhase = upStreamStream.GetPhaseByID(j);
@@ -1113,12 +1113,12 @@ namespace TankModel
                 if (tempPhaseStream.GetPhaseByID(1).PhaseType == PhaseType.VapourPhase)
                 {
                     phaseMoles = vesselVapMoles - deltaVapMoles;
-                    gwr = deltaVapMoles + (deltaVapLiq / mw);
+                    deltaPhaseMoles = deltaVapMoles + (deltaVapLiq / mw);
                 }
                 else
                 {
                     phaseMoles = vesselLiqMoles;
-                    gwr = deltaLiqMoles - (deltaVapLiq / mw);
+                    deltaPhaseMoles = deltaLiqMoles - (deltaVapLiq / mw);
                 }
 
 
@@ -1141,13 +1141,13 @@ namespace TankModel
                     totalVolume = totalVolume + liqVol;
                 }
                 // calculate the dRho / density bit (first bit)
-                thermTerm1 = thermTerm1 + ((gwr) / density);
+                thermTerm1 = thermTerm1 + ((deltaPhaseMoles) / density);
 
                 // calculate the dP/dT bit
-                thermTerm2 = thermTerm2 + ((- (phaseMoles + 2 * gwr) * dRhoDT * deltaT) / rho2);
+                thermTerm2 = thermTerm2 + ((- (phaseMoles + 2 * deltaPhaseMoles) * dRhoDT * deltaT) / rho2);
 
                 // calculate the dP/dRho bit
-                thermTerm3 = thermTerm3 + (((phaseMoles + 2 * gwr) * dRhoDP) / rho2);
+                thermTerm3 = thermTerm3 + (((phaseMoles + 2 * deltaPhaseMoles) * dRhoDP) / rho2);
             }
 
             // now calculate the final stuff
@@ -1402,8 +1402,8 @@ namespace TankModel
             else
             {
                 double perfectMixtureVol = vesselVolume - (vesselTotalMass / liquidDensity);
-                double optimisationFunction = (1 / vapourDensity - 1 / liquidDensity);
-                double newVapMass = perfectMixtureVol / optimisationFunction;
+                double specificVolumeDifference = (1 / vapourDensity - 1 / liquidDensity);
+                double newVapMass = perfectMixtureVol / specificVolumeDifference;
                 this.deltaVapLiq = newVapMass - vesselVapMass;
                 vesselVapMass = newVapMass;
                 vesselLiqMass = vesselTotalMass - vesselVapMass;
